@@ -1,0 +1,8 @@
+namespace Browsers
+{
+    public enum WebviewType
+    {
+        Edge,
+        IE
+    }
+}
