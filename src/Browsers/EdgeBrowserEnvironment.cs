@@ -89,7 +89,7 @@ namespace Browsers
                     }
 
                     // report exception to the user
-                    HandleBrowserError(new BrowserInitializationException($"{exception.GetType()}: {exception.HResult}"));
+                    HandleBrowserError(new Exceptions.BrowserInitializationException($"{exception.GetType()}: {exception.HResult}"));
                 }
                 else
                 {
@@ -264,7 +264,7 @@ namespace Browsers
                 // Reached once the restart limit is used up; the error becomes an initialization
                 // or system error from the exception type.
                 OnBrowserError?.Invoke(null,
-                    new BrowserErrorEventArgs(exception is BrowserInitializationException, (exception as BrowserProcessFailedException)?.IsSystemError == true, exception));
+                    new BrowserErrorEventArgs(exception is Exceptions.BrowserInitializationException, (exception as BrowserProcessFailedException)?.IsSystemError == true, exception));
             }
         }
 

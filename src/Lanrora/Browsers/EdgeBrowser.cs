@@ -14,7 +14,6 @@ using Browsers;
 using Browsers.Exceptions;
 using Dazzle;
 using Dazzle.BaseClassLibrary.Net;
-using Dazzle.BaseClassLibrary.Security.CertificateVerification;
 using Dazzle.BaseClassLibrary.Utility;
 using Lanrora.Browsers.CustomEventHandler;
 using Lanrora.Browsers;
@@ -28,7 +27,7 @@ using SentryCrashReportingHelper;
 
 namespace Lanrora.Browsers;
 
-public class EdgeBrowser : ICtxWebBrowser
+public class EdgeBrowser : IGalretiaWebBrowser
 {
     WebView2 edgeWebView;
     CoreWebView2Environment webView2Environment;
@@ -59,6 +58,38 @@ public class EdgeBrowser : ICtxWebBrowser
 
     private BridgeOriginPolicy EffectiveBridgePolicy => _bridgeOriginPolicy ?? browserOptions?.bridgeOriginPolicy;
 
+    public EdgeBrowser(BrowserOptions options, IBrowserEnvironment environment, string name)
+    {
+        browserOptions = options;
+        _browserEnvironment = environment;
+        _browserFriendlyName = name;
+
+        edgeWebView = new WebView2();
+        edgeWebView.CoreWebView2InitializationCompleted += OnInitializationCompleted;
+        edgeWebView.NavigationStarting += OnNavigationStarting;
+        edgeWebView.NavigationCompleted += OnNavigationCompleted;
+
+        // The view is set up on its Loaded event, with the environment the factory made, so it
+        // waits for that environment to be initialized.
+        var edgeEnvironment = (EdgeBrowserEnvironment)environment;
+        if (edgeEnvironment.IsInitialized)
+        {
+            _ = Initialize(edgeEnvironment.webView2Environment);
+        }
+        else
+        {
+            edgeEnvironment.OnInitialized += (sender, args) =>
+            {
+                _ = Initialize(edgeEnvironment.webView2Environment);
+                // A view loaded before the environment was ready gets no further Loaded event.
+                if (edgeWebView.IsLoaded)
+                {
+                    edgeWebView.RaiseEvent(new RoutedEventArgs(FrameworkElement.LoadedEvent));
+                }
+            };
+        }
+    }
+
     public static void OnMainWindowLoaded(object sender, EventArgs args)
     {
         MainWindow = Window.GetWindow((DependencyObject)sender);
@@ -81,7 +112,7 @@ public class EdgeBrowser : ICtxWebBrowser
 
         // Runs every time the control is loaded, so the guard below keeps the setup to the first
         // successful load of a live, not-yet-failed view.
-        edgeWebView.Loaded += async (sender, e) =>
+        edgeWebView.Loaded += async (sender, args) =>
         {
             bool isShuttingDown = false;
             try
@@ -210,7 +241,7 @@ public class EdgeBrowser : ICtxWebBrowser
                 // Static flag, so one failure stops initialization in every instance until
                 // RecreateOnFailureDuringInit clears it.
                 FailureDuringInit = true;
-                LastInitErrorException = new BrowserInitializationException($"{e.GetType()}: {e.HResult}");
+                LastInitErrorException = new global::Browsers.Exceptions.BrowserInitializationException($"{e.GetType()}: {e.HResult}");
                 string message = $"Exception while initializing {_browserFriendlyName}: (HResult: {e.HResult}) {e}";
                 SentryCrashReporting.AddBreadCrumb(message, "SelfService", SentryCrashReporting.BreadcrumbLevel.Warning);
                 Tracer.Browsers.Error(message);
@@ -332,7 +363,7 @@ public class EdgeBrowser : ICtxWebBrowser
 
         if (LoadingStateChanged != null)
         {
-            var args = new CtxLoadingStateChangedEventArgs(false);
+            var args = new GalretiaLoadingStateChangedEventArgs(false);
             LoadingStateChanged?.Invoke(this, args);
         }
     }
@@ -561,7 +592,7 @@ public class EdgeBrowser : ICtxWebBrowser
         Tracer.Browsers.Trace("Inside CoreWebView2_ClientCertificateRequested event handler");
         if (LoadingStateChanged != null)
         {
-            var args = new CtxLoadingStateChangedEventArgs(false);
+            var args = new GalretiaLoadingStateChangedEventArgs(false);
             LoadingStateChanged?.Invoke(this, args);
         }
 
@@ -641,7 +672,7 @@ public class EdgeBrowser : ICtxWebBrowser
         get { return null; }
     }
 
-    public event EventHandler<CtxLoadingStateChangedEventArgs> LoadingStateChanged;
+    public event EventHandler<GalretiaLoadingStateChangedEventArgs> LoadingStateChanged;
 
     public event System.EventHandler<Lanrora.Browsers.CustomEventHandler.OidcAuthCompletedEventArgs> OnOIDCAuthCompleteEvent;
 
@@ -1007,7 +1038,7 @@ public class EdgeBrowser : ICtxWebBrowser
     }
 
     public bool RecordNavigationUrls { get; set; }
-    public event System.EventHandler<Lanrora.Browsers.CustomEventHandler.CtxDocumentTitleChangedEventArgs> OnTitleChangedEvent;
+    public event System.EventHandler<Lanrora.Browsers.CustomEventHandler.GalretiaDocumentTitleChangedEventArgs> OnTitleChangedEvent;
 
     public void TitleChanged(EventHandler<DependencyPropertyChangedEventArgs> eventHandler)
     {
@@ -1035,7 +1066,7 @@ public class EdgeBrowser : ICtxWebBrowser
     {
         if (OnTitleChangedEvent != null)
         {
-            Lanrora.Browsers.CustomEventHandler.CtxDocumentTitleChangedEventArgs args = new Lanrora.Browsers.CustomEventHandler.CtxDocumentTitleChangedEventArgs(edgeWebView.CoreWebView2.DocumentTitle);
+            Lanrora.Browsers.CustomEventHandler.GalretiaDocumentTitleChangedEventArgs args = new Lanrora.Browsers.CustomEventHandler.GalretiaDocumentTitleChangedEventArgs(edgeWebView.CoreWebView2.DocumentTitle);
             OnTitleChangedEvent(null, args);
         }
     }

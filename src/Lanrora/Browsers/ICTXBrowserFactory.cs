@@ -1,6 +1,5 @@
 using System.Windows.Interop;
 using Dazzle.Logger;
-using Dazzle.Platform;
 
 namespace Lanrora.Browsers
 {

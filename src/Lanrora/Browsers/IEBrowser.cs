@@ -1,4 +1,5 @@
 using System;
+using Dazzle;
 using Lanrora.Browsers.CustomEventHandler;
 using Dazzle.Logger;
 using System.Windows;

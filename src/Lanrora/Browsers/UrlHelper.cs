@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Windows;
 using Browsers.Resources;
+using Dazzle;
 using Dazzle.CustomMessageBox;
 using Dazzle.Logger;
 using Microsoft.Win32;
