@@ -2,9 +2,12 @@ using System;
 
 namespace Shared
 {
-    public class UrlNavigationStartedEventArgs : EventArgs
+    /// <summary>
+    /// A navigation as the browsers report it through EventManager.
+    /// </summary>
+    public abstract class UrlNavigationEventArgs : EventArgs
     {
-        public UrlNavigationStartedEventArgs(DateTime time, string url, ulong navigationId)
+        protected UrlNavigationEventArgs(DateTime time, string url, ulong navigationId)
         {
             Time = time;
             Url = url;
@@ -16,17 +19,17 @@ namespace Shared
         public ulong NavigationId { get; }
     }
 
-    public class UrlNavigationFinishedEventArgs : EventArgs
+    public class UrlNavigationStartedEventArgs : UrlNavigationEventArgs
     {
-        public UrlNavigationFinishedEventArgs(DateTime time, string url, ulong navigationId)
+        public UrlNavigationStartedEventArgs(DateTime time, string url, ulong navigationId) : base(time, url, navigationId)
         {
-            Time = time;
-            Url = url;
-            NavigationId = navigationId;
         }
+    }
 
-        public DateTime Time { get; }
-        public string Url { get; }
-        public ulong NavigationId { get; }
+    public class UrlNavigationFinishedEventArgs : UrlNavigationEventArgs
+    {
+        public UrlNavigationFinishedEventArgs(DateTime time, string url, ulong navigationId) : base(time, url, navigationId)
+        {
+        }
     }
 }
