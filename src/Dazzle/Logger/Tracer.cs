@@ -6,7 +6,6 @@ namespace Dazzle.Logger
     public enum TraceKind
     {
         Info,
-        Warning,
         Error
     }
 
