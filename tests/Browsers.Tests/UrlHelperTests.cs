@@ -28,6 +28,16 @@ namespace Lanrora.Browsers.Tests
             Assert.Equal(allowed, IsUrlAllowedForPopUp(url));
         }
 
+        // The download step shows a WPF message box first, which fails on a machine without WPF:
+        // an installer that is refused returns quietly, one that is fetched throws.
+        [Theory]
+        [InlineData("http://gateway.example.com/epa/scripts/win/nsepa_setup.exe")]
+        [InlineData("https://other.example.net/epa/scripts/win/nsepa_setup.exe")]
+        public void EpaInstallerIsFetchedOnlyOverHttpsFromTheConfigHost(string url)
+        {
+            Assert.Null(Record.Exception(() => ProcessEPARequest(url, System.IntPtr.Zero, "https://gateway.example.com/cgi/config.xml")));
+        }
+
         [Fact]
         public void DeniedSchemeIsNotOpened()
         {

@@ -115,6 +115,7 @@ public class EdgeBrowser : IGalretiaWebBrowser
         edgeWebView.Loaded += async (sender, args) =>
         {
             bool isShuttingDown = false;
+            bool isInitializing = false;
             try
             {
                 if (!IsEdgeBrowserReady && !isEdgeBrowserDisposed && !FailureDuringInit)
@@ -123,6 +124,7 @@ public class EdgeBrowser : IGalretiaWebBrowser
                     // process failures are stored rather than reported, and recreation waits until
                     // the count returns to zero.
                     InitInProgressCount++;
+                    isInitializing = true;
 
                     Tracer.Browsers.Trace($"Invoked EnsureCoreWebView2Async for {_browserFriendlyName}");
                     SentryCrashReporting.AddBreadCrumb($"Invoked EnsureCoreWebView2Async for {_browserFriendlyName}");
@@ -248,10 +250,12 @@ public class EdgeBrowser : IGalretiaWebBrowser
             }
             finally
             {
-                // Runs on every Loaded event, including ones where the guard skipped the
-                // increment. The count can then fall below zero, which also stops the == 0 check
-                // in RecreateOnFailureDuringInit from firing.
-                InitInProgressCount--;
+                // Only a load that the guard counted in is counted out, so a later Loaded event
+                // (the view hidden and shown again) leaves the count as it is.
+                if (isInitializing)
+                {
+                    InitInProgressCount--;
+                }
 
                 if (!isShuttingDown)
                 {
@@ -316,9 +320,17 @@ public class EdgeBrowser : IGalretiaWebBrowser
             e.NewWindow = popupWindow.edgeWebView.CoreWebView2;
             popupWindow.edgeWebView.NavigationStarting += OnNavigationStarting;
             popupWindow.edgeWebView.CoreWebView2.WindowCloseRequested += (popUp_sender, popUp_e) => CoreWebView2_WindowCloseRequested(popUp_sender, popUp_e, popupWindow);
-            // Closes the popup if the parent view's process fails. A new handler is added for
-            // every popup opened.
-            edgeWebView.CoreWebView2.ProcessFailed += (popUp_sender, popUp_e) => CoreWebView2_WindowCloseRequested(popUp_sender, popUp_e, popupWindow);
+            // Closes the popup if the parent view's process fails. Each popup adds its own handler
+            // and takes it off again when it closes, so closed popups are not kept alive.
+            EventHandler<CoreWebView2ProcessFailedEventArgs> closePopUpOnProcessFailed = (popUp_sender, popUp_e) => CoreWebView2_WindowCloseRequested(popUp_sender, popUp_e, popupWindow);
+            edgeWebView.CoreWebView2.ProcessFailed += closePopUpOnProcessFailed;
+            popupWindow.Closed += (popUp_sender, popUp_e) =>
+            {
+                if (!isEdgeBrowserDisposed)
+                {
+                    edgeWebView.CoreWebView2.ProcessFailed -= closePopUpOnProcessFailed;
+                }
+            };
 
             deferral.Complete();
         }

@@ -90,6 +90,15 @@ namespace Lanrora.Browsers
             return false;
         }
 
+        // The downloaded installer is started at once, so it is taken only over https from the host
+        // that the EPA plugin is allowed to answer, the config url's host.
+        private static bool IsEPADownloadFromConfigHost(string url, string configUrl)
+        {
+            return Uri.TryCreate(url, UriKind.Absolute, out Uri parsedUri) && parsedUri.Scheme == Uri.UriSchemeHttps
+                && Uri.TryCreate(configUrl, UriKind.Absolute, out Uri configUri) && parsedUri.Host.Equals(configUri.Host, StringComparison.OrdinalIgnoreCase)
+                && Uri.UnescapeDataString(parsedUri.AbsolutePath).EndsWith(EPADownloadUrl, StringComparison.OrdinalIgnoreCase);
+        }
+
         public static bool IsUrlAllowedForPopUp(string url)
         {
             if (!Uri.TryCreate(url.Trim(), UriKind.Absolute, out Uri parsedUri))
@@ -159,7 +168,7 @@ namespace Lanrora.Browsers
 			{
                 LaunchEPAPlugin(sspHandle, configUrl, url);
             }
-            else if (url.CustomEndsWith(EPADownloadUrl, StringComparison.Ordinal))
+            else if (IsEPADownloadFromConfigHost(url, configUrl))
             {
                DownloadEPAPlugin(url);
             }

@@ -96,7 +96,7 @@ namespace Lanrora.Browsers.Handlers
                     Tracer.Web.Trace("Using stored creds to authenticate in RequestHandler");
 
                     usedStoredCreds = true;
-                    if (!string.IsNullOrWhiteSpace(creds[0].UserName) && !string.IsNullOrWhiteSpace(creds[0].Password))
+                    if (!string.IsNullOrWhiteSpace(creds.FirstOrDefault()?.UserName) && !string.IsNullOrWhiteSpace(creds.FirstOrDefault()?.Password))
                         return creds.FirstOrDefault();
                 }
 
