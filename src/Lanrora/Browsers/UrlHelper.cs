@@ -96,7 +96,7 @@ namespace Lanrora.Browsers
         {
             return Uri.TryCreate(url, UriKind.Absolute, out Uri parsedUri) && parsedUri.Scheme == Uri.UriSchemeHttps
                 && Uri.TryCreate(configUrl, UriKind.Absolute, out Uri configUri) && parsedUri.Host.Equals(configUri.Host, StringComparison.OrdinalIgnoreCase)
-                && Uri.UnescapeDataString(parsedUri.AbsolutePath).EndsWith(EPADownloadUrl, StringComparison.OrdinalIgnoreCase);
+                && IsWhitelistedForEPA(url);
         }
 
         public static bool IsUrlAllowedForPopUp(string url)
