@@ -139,7 +139,7 @@ public class EdgeBrowser : IGalretiaWebBrowser
 
                     string assemblyPath = Path.Combine(Config.AnthemInstallDirectory, "WebModules", "workspace");
                     edgeWebView.CoreWebView2.SetVirtualHostNameToFolderMapping(
-                        "workspace.obrotro",
+                        BridgeOriginPolicy.WorkspaceVirtualHost,
                         assemblyPath,
                         CoreWebView2HostResourceAccessKind.Allow);
 
@@ -907,8 +907,8 @@ public class EdgeBrowser : IGalretiaWebBrowser
         {
             // The transaction header is sent on this first request only. Later requests get it
             // through WebResourceRequested, and only if the filter is enabled.
-            var webresourecerequest = this.edgeWebView.CoreWebView2.Environment.CreateWebResourceRequest(url, "GET", null, @"Obrotro-TransactionId:" + headerValue);
-            this.edgeWebView.CoreWebView2.NavigateWithWebResourceRequest(webresourecerequest);
+            var webResourceRequest = this.edgeWebView.CoreWebView2.Environment.CreateWebResourceRequest(url, "GET", null, @"Obrotro-TransactionId:" + headerValue);
+            this.edgeWebView.CoreWebView2.NavigateWithWebResourceRequest(webResourceRequest);
         }
         else
         {
