@@ -78,7 +78,7 @@ namespace Browsers
                     // check and the reported HResult refer to the real failure.
                     var exception = t.Exception?.InnerExceptions.FirstOrDefault() ?? t.Exception;
 
-                    SentryCrashReportingHelper.SentryCrashReporting.AddBreadCrumb($"Exception while initializing Edge webview environment: {exception}", "SelfService", SentryCrashReporting.BreadcrumbLevel.Error);
+                    SentryCrashReporting.AddBreadCrumb($"Exception while initializing Edge webview environment: {exception}", "SelfService", SentryCrashReporting.BreadcrumbLevel.Error);
                     Tracer.Browsers.Error($"Exception while initializing Edge webview environment: {exception}");
 
                     // Runtime checks run only when WebView2 found no runtime, and they only log
@@ -125,11 +125,9 @@ namespace Browsers
 
             environmentOptions.AllowSingleSignOnUsingOSPrimaryAccount = Config.AllowSSOForEdgeWebview;
 
-            CoreWebView2Environment webView2Env;
             // A null browser folder lets WebView2 pick the installed runtime or the folder set by
             // policy; the user data folder sits under the app data folder.
-            webView2Env = await CoreWebView2Environment.CreateAsync(GetBrowserExecutableFolder()!, Path.Combine(Config.SelfServiceAppDataFolder! , Config.PWACacheDirectoryName), environmentOptions).ConfigureAwait(true);
-            webView2Environment = webView2Env;
+            webView2Environment = await CoreWebView2Environment.CreateAsync(GetBrowserExecutableFolder()!, Path.Combine(Config.SelfServiceAppDataFolder! , Config.PWACacheDirectoryName), environmentOptions).ConfigureAwait(true);
             
             Tracer.Browsers.Trace("Invoked Browser version is : " + webView2Environment.BrowserVersionString);
             SentryCrashReporting.AddBreadCrumb("Edge browser version : " + webView2Environment.BrowserVersionString);
