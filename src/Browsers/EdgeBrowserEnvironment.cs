@@ -45,12 +45,12 @@ namespace Browsers
         /// Static, so a resolved runtime folder is shared by every environment instance until a new
         /// browser version is announced.
         /// </summary>
-        private static string? _pathDetails = null;
+        private static string? _browserExecutableFolder = null;
         /// <summary>
-        /// Static restart counter shared across instances, used together with _dateTime by
+        /// Static restart counter shared across instances, used together with _restartWindowStart by
         /// AllowRestartWebUI.
         /// </summary>
-        private static int _counter = 0;
+        private static int _restartCount = 0;
         private bool isBrowserExceptionRaised = false;
         private bool browserProcessExited = false;
         public CoreWebView2Environment? webView2Environment { get; set; } = null;
@@ -60,7 +60,7 @@ namespace Browsers
         public bool IsInitialized { get; set; } = false;
         public event EventHandler OnInitialized;
 
-        private DateTime _dateTime = DateTime.Now;
+        private DateTime _restartWindowStart = DateTime.Now;
 
         public EdgeBrowserEnvironment()
         {
@@ -139,7 +139,7 @@ namespace Browsers
                 Tracer.Browsers.Trace("NewBrowserVersionAvailable event fired");
                 SentryCrashReporting.AddBreadCrumb("NewBrowserVersionAvailable event fired");
                 //if event is triggered, set final path as null.
-                _pathDetails = null;
+                _browserExecutableFolder = null;
                 // Raise event to restart Browser.  
                 OnBrowserRestartRequested?.Invoke(null, new BrowserRestartRequestedEventArgs(true));
             };
@@ -163,7 +163,7 @@ namespace Browsers
             // Once initialisation success. Update flag and invoke event.
             IsInitialized = true;
             // Restarts the ten minute restart window from this successful initialization.
-            _dateTime = DateTime.Now;
+            _restartWindowStart = DateTime.Now;
             OnInitialized?.Invoke(null, null);
         }
 
@@ -173,10 +173,10 @@ namespace Browsers
             {
                 string guid = string.Empty;
                 // A cached folder is returned even if the directory has since been removed.
-                if (!string.IsNullOrEmpty(_pathDetails))
+                if (!string.IsNullOrEmpty(_browserExecutableFolder))
                 {
                     //Final path is already evaluated, use it.
-                    return _pathDetails;
+                    return _browserExecutableFolder;
                 }
                 if (Config.edgeRunTime == PreferredEdgeRunTime.FolderSetByPolicy)
                 {
@@ -198,31 +198,31 @@ namespace Browsers
                     //Canary channel of the Edge.
                     guid = Microsoft_Edge_Canary;
                 }
-                // Stable or any other preference leaves _pathDetails unset and falls through to
+                // Stable or any other preference leaves _browserExecutableFolder unset and falls through to
                 // the policy based runtime.
                 if (Config.edgeRunTime == PreferredEdgeRunTime.EdgeBetaChannel || Config.edgeRunTime == PreferredEdgeRunTime.EdgeDevChannel )
                 {
                     //Beta/Dev channel of the Edge is installed at machine level.
-                    _pathDetails = GetRuntimePath(guid, Registry.LocalMachine);
+                    _browserExecutableFolder = GetRuntimePath(guid, Registry.LocalMachine);
                 }
                 else if (Config.edgeRunTime == PreferredEdgeRunTime.EdgeCanaryChannel)
                 {
                     //Canary channel of the Edge is installed at user level.
-                    _pathDetails = GetRuntimePath(guid, Registry.CurrentUser);
+                    _browserExecutableFolder = GetRuntimePath(guid, Registry.CurrentUser);
                 }
 
                 // Folder from the registry is used only if it exists on disk; otherwise the cache
                 // is cleared and WebView2 falls back to its default lookup.
-                if (!string.IsNullOrEmpty(_pathDetails) && Directory.Exists(_pathDetails))
+                if (!string.IsNullOrEmpty(_browserExecutableFolder) && Directory.Exists(_browserExecutableFolder))
                 {
                     //Final valid path is evaluated, return it.
-                    Tracer.Browsers.Trace("browserExecutableFolder: " + _pathDetails);
-                    SentryCrashReporting.AddBreadCrumb("browserExecutableFolder: " + _pathDetails);
-                    return _pathDetails;
+                    Tracer.Browsers.Trace("browserExecutableFolder: " + _browserExecutableFolder);
+                    SentryCrashReporting.AddBreadCrumb("browserExecutableFolder: " + _browserExecutableFolder);
+                    return _browserExecutableFolder;
                 }
                 //It's the edge case where applying group policy with Edge Beta/Dev/Canary and runtime is not installed.
                 //Hence fallback to policy based runtime instead of failing.
-                _pathDetails = null;
+                _browserExecutableFolder = null;
                 return null;
             }
             catch (Exception ex)
@@ -281,22 +281,22 @@ namespace Browsers
         {
             // Determine if we should prompt before restarting user
             bool allowRestart = false;
-            var timeDiff = DateTime.Now - _dateTime;
-            if (timeDiff.TotalMinutes < 10 && _counter < 3)
+            var timeDiff = DateTime.Now - _restartWindowStart;
+            if (timeDiff.TotalMinutes < 10 && _restartCount < 3)
             {
                 // less than 10 mins and restart occur 3 or less then 3 => allow
-                _counter++;
+                _restartCount++;
                 allowRestart = true;
             }
             else if (timeDiff.TotalMinutes >= 10)
             {
                 // greater than 10 mins and exit occur => allow 
-                _counter = 0; // reset the counter.
+                _restartCount = 0; // reset the counter.
                 allowRestart = true;
             }
             // else not allow
 
-            Tracer.Browsers.Trace($"Allow browser to Reload: {allowRestart}, Time span for browser process failed: {timeDiff.Minutes}, current counter value is: {_counter}");
+            Tracer.Browsers.Trace($"Allow browser to Reload: {allowRestart}, Time span for browser process failed: {timeDiff.Minutes}, current counter value is: {_restartCount}");
             return allowRestart;
         }
 
@@ -341,7 +341,7 @@ namespace Browsers
             // in some cases, IsBrowserExecutableFolderPolicyConfigured and VerifyStableRuntimeInstalled logic doesn't work
             // IsSupportedEdgeChromiumVersion not included in GetBrowserExecutableFolder by default
             // so adding verification conditions in the exception handling. 
-            if (string.IsNullOrEmpty(_pathDetails) && !IsBrowserExecutableFolderPolicyConfigured())
+            if (string.IsNullOrEmpty(_browserExecutableFolder) && !IsBrowserExecutableFolderPolicyConfigured())
             {
                 VerifyStableRuntimeInstalled();
             }
@@ -353,7 +353,7 @@ namespace Browsers
             var details = string.Empty;
             try
             {
-                // First check HKML and then HKCU.
+                // First check HKLM and then HKCU.
                 var executableFolder = ConfigUtils.ReadRegistryValue(Registry.LocalMachine, WebviewPolicyKeyPath, BrowserExecutableFolderPolicyValueName);
                 if(!string.IsNullOrEmpty(executableFolder))
                 {
