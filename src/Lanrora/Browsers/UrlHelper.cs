@@ -104,9 +104,9 @@ namespace Lanrora.Browsers
             if (!Uri.TryCreate(url.Trim(), UriKind.Absolute, out Uri parsedUri))
                 return false;
             bool allow = false;
-            foreach (string x in WhitelistedDomainsForPopup)
+            foreach (string domain in WhitelistedDomainsForPopup)
             {
-                if ((parsedUri.Scheme == "https") && parsedUri.Host.Equals(x))
+                if ((parsedUri.Scheme == "https") && parsedUri.Host.Equals(domain))
                 {
                     allow = true;
                     break;
@@ -188,16 +188,16 @@ namespace Lanrora.Browsers
             try
             {
                 // Primary check: citrixdeviceposture URL protocol in HKEY_CLASSES_ROOT (most reliable)
-                using (RegistryKey hklmKey = Registry.ClassesRoot.OpenSubKey(EPADevicePostureUrl))
+                using (RegistryKey devicePostureKey = Registry.ClassesRoot.OpenSubKey(EPADevicePostureUrl))
                 {
-                    if (hklmKey != null)
+                    if (devicePostureKey != null)
                     return true;
                 }
 
                 // Fallback: citrixng URL protocol in HKEY_CLASSES_ROOT
-                using (RegistryKey localKey = Registry.ClassesRoot.OpenSubKey(EPACustomUrl))
+                using (RegistryKey customUrlKey = Registry.ClassesRoot.OpenSubKey(EPACustomUrl))
                 {
-                    if (localKey != null)
+                    if (customUrlKey != null)
                     {
                         return true;
                     }
