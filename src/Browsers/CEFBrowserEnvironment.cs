@@ -1,6 +1,6 @@
 using System;
 using System.Windows;
-using Dazzle_Logger;
+using Dazzle.Logger;
 using static Browsers.ServerMessageHandler;
 
 namespace Browsers

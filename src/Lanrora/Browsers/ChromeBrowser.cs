@@ -32,7 +32,7 @@ namespace Lanrora.Browsers
             RecordNavigationUrls = false;
         }
 
-        public UIElement GetUIElement { get { return browser as UIElement; } }
+        public UIElement GetUIElement { get { return browser; } }
 
         public bool RecordNavigationUrls { get; set; }
 
@@ -209,7 +209,7 @@ namespace Lanrora.Browsers
             {
                 browser.Dispatcher.Invoke(async delegate
                 {
-                    var result = await browser.EvaluateScriptAsync(name, args);
+                    await browser.EvaluateScriptAsync(name, args);
                 });
             }
             catch (Exception ex)

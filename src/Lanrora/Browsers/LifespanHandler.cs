@@ -22,13 +22,13 @@ namespace Lanrora.Browsers
             IPopupFeatures popupFeatures, IWindowInfo windowInfo, IBrowserSettings browserSettings, ref bool noJavascriptAccess, out IWebBrowser newBrowser)
         {
             newBrowser = null;
-            var x = UrlHelper.ValidateUrlScheme(targetUrl);
-            if (x == UrlHelper.SchemeReturnValues.SCHEME_DENIED)
+            var scheme = UrlHelper.ValidateUrlScheme(targetUrl);
+            if (scheme == UrlHelper.SchemeReturnValues.SCHEME_DENIED)
             {
                 Tracer.Handlers.Trace("Preventing the URL from being opened as it doesn't contain a whitelisted scheme");
                 return true;
             }
-            if (x == UrlHelper.SchemeReturnValues.SCHEME_WHITELISTED_SYSTEMBROWSER)
+            if (scheme == UrlHelper.SchemeReturnValues.SCHEME_WHITELISTED_SYSTEMBROWSER)
             {
                 Tracer.Handlers.Trace("URL does not correspond a HTTP/HTTP request but has a whitelisted scheme - allowing it to be opened");
                 UrlHelper.OpenUrlUsingProcessStart(targetUrl);

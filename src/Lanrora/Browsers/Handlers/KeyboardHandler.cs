@@ -8,17 +8,17 @@ namespace Lanrora.Browsers.Handlers
     /// </summary>
     internal class KeyboardHandler : IKeyboardHandler
     {
-        private const int WM_ENTER = 0x0D;
+        private const int VK_RETURN = 0x0D;
 
         public bool OnKeyEvent(IWebBrowser chromiumWebBrowser, IBrowser browser, KeyType type, int windowsKeyCode, int nativeKeyCode,
             CefEventFlags modifiers, bool isSystemKey)
         {
-            if (windowsKeyCode == WM_ENTER && type == KeyType.RawKeyDown)
+            if (windowsKeyCode == VK_RETURN && type == KeyType.RawKeyDown)
             {
                 // Create the Key Event
                 KeyEvent keyEvent = new KeyEvent
                 {
-                    WindowsKeyCode = WM_ENTER,
+                    WindowsKeyCode = VK_RETURN,
                     FocusOnEditableField = true,
                     IsSystemKey = false,
                     Type = KeyEventType.Char
